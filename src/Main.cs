@@ -1,0 +1,250 @@
+using BepInEx;
+using UnityEngine;
+using System.Reflection;
+using System.IO;
+using System.Collections.Generic;
+using Landfall.TABS;
+using Landfall.TABS.UnitEditor;
+using DM;
+using System.Linq;
+using HarmonyLib;
+using Landfall.TABS.AI;
+
+namespace IceCarModaaa
+{
+    public class Main : MonoBehaviour
+    {
+        public void Awake()
+        {
+            TME.LoadAssets(false);
+            Debug.Log("Loaded 冰车模型aaa Successfully!");
+        }
+    }
+ 	public class TME : MonoBehaviour
+	{
+		public static void ChangeAI ()
+		{
+			LandfallContentDatabase contentDatabase = DM.ContentDatabase.Instance().LandfallContentDatabase;
+
+			foreach (UnitBlueprint unitBlueprint in contentDatabase.GetUnitBlueprints ())
+			{
+				if (unitBlueprint.Entity.Name == "单位名称")
+				{
+					unitBlueprint.MovementComponents.Clear ();
+					unitBlueprint.MovementComponents.Add (new Landfall.TABS.AI.Components.Modifiers.KeepRangedDistance ());
+				}
+			}
+		}
+		private static readonly string[] assetbundles = new string[]
+		{
+			"IceCarModaaa.bakaicecaraaa"
+		};
+		public static void LoadAssets(bool reload)
+		{
+			LandfallContentDatabase landfallContentDatabase = DM.ContentDatabase.Instance().LandfallContentDatabase;
+			if (TME.assetbundles.Length >= 1)
+			{
+				Assembly executingAssembly = Assembly.GetExecutingAssembly();
+				if (reload)
+				{
+					AssetBundle.UnloadAllAssetBundles(true);
+				}
+				foreach (string text in TME.assetbundles)
+				{
+					Debug.Log("Loading embedded resource: " + text);
+					using (Stream manifestResourceStream = executingAssembly.GetManifestResourceStream(text))
+					{
+						if (manifestResourceStream == null)
+						{
+							Debug.LogError("资源：'" + text + "'未找到！");
+						}
+						else
+						{
+							if (reload)
+							{
+								AssetBundle.UnloadAllAssetBundles(true);
+							}
+							AssetBundle assetBundle = AssetBundle.LoadFromStream (manifestResourceStream);
+							if (assetBundle == null)
+							{
+								Debug.LogError("资源：'" + text + "'加载失败！");
+							}
+							else
+							{
+								List<GameObject> gameObjects = assetBundle.LoadAllAssets<GameObject>().ToList<GameObject>();
+								List<GameObject> unitbases = gameObjects.Where(x => x.GetComponentInChildren<Unit>() != null).ToList<GameObject>();
+								List<WeaponItem> weapons = gameObjects.Where((GameObject x) => x.GetComponent<WeaponItem>() != null).Select((GameObject x) => x.GetComponent<WeaponItem>()).ToList<WeaponItem>();
+								List<ProjectileEntity> projectiles = gameObjects.Where((GameObject x) => x.GetComponent<ProjectileEntity>() != null).Select((GameObject x) => x.GetComponent<ProjectileEntity>()).ToList<ProjectileEntity>();
+								List<SpecialAbility> specials = gameObjects.Where((GameObject x) => x.GetComponent<SpecialAbility>() != null).Select((GameObject x) => x.GetComponent<SpecialAbility>()).ToList<SpecialAbility>();
+								List<PropItem> props = gameObjects.Where((GameObject x) => x.GetComponent<PropItem>() != null).Select((GameObject x) => x.GetComponent<PropItem>()).ToList<PropItem>();
+								List<UnitBlueprint> blueprints = assetBundle.LoadAllAssets<UnitBlueprint>().ToList<UnitBlueprint>();
+								List<Faction> factions = assetBundle.LoadAllAssets<Faction>().ToList<Faction>();
+								Dictionary<DatabaseID, UnityEngine.Object> m_nonStreamableAssets = (Dictionary<DatabaseID, UnityEngine.Object>)typeof(AssetLoader).GetField("m_nonStreamableAssets", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(DM.ContentDatabase.Instance().AssetLoader);
+								if (weapons.Count > 0)
+								{
+									Dictionary<DatabaseID, GameObject> weaswp = (Dictionary<DatabaseID, GameObject>)typeof(LandfallContentDatabase).GetField("m_weapons", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(landfallContentDatabase);
+									foreach (CharacterItem characterItem in weapons)
+									{
+										if (reload)
+										{
+											if (weaswp.ContainsKey(characterItem.Entity.GUID))
+											{
+												weaswp.Remove(characterItem.Entity.GUID);
+											}
+											if (m_nonStreamableAssets.ContainsKey(characterItem.Entity.GUID))
+											{
+												m_nonStreamableAssets.Remove(characterItem.Entity.GUID);
+											}
+										}
+										weaswp.Add(characterItem.Entity.GUID, characterItem.gameObject);
+										m_nonStreamableAssets.Add(characterItem.Entity.GUID, characterItem.gameObject);
+									}
+									typeof(LandfallContentDatabase).GetField("m_weapons", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(landfallContentDatabase, weaswp);
+								}
+								if (projectiles.Count > 0)
+								{
+									Dictionary<DatabaseID, GameObject> projswp = (Dictionary<DatabaseID, GameObject>)typeof(LandfallContentDatabase).GetField("m_projectiles", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(landfallContentDatabase);
+									foreach (ProjectileEntity characterItem2 in projectiles)
+									{
+										if (reload)
+										{
+											if (projswp.ContainsKey(characterItem2.Entity.GUID))
+											{
+												projswp.Remove(characterItem2.Entity.GUID);
+											}
+											if (m_nonStreamableAssets.ContainsKey(characterItem2.Entity.GUID))
+											{
+												m_nonStreamableAssets.Remove(characterItem2.Entity.GUID);
+											}
+										}
+										projswp.Add(characterItem2.Entity.GUID, characterItem2.gameObject);
+										m_nonStreamableAssets.Add(characterItem2.Entity.GUID, characterItem2.gameObject);
+									}
+									typeof(LandfallContentDatabase).GetField("m_projectiles", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(landfallContentDatabase, projswp);
+								}
+								if (specials.Count > 0)
+								{
+									Dictionary<DatabaseID, GameObject> abilyswp = (Dictionary<DatabaseID, GameObject>)typeof(LandfallContentDatabase).GetField("m_combatMoves", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(landfallContentDatabase);
+									foreach (CharacterItem characterItem3 in specials)
+									{
+										if (reload)
+										{
+											if (abilyswp.ContainsKey(characterItem3.Entity.GUID))
+											{
+												abilyswp.Remove(characterItem3.Entity.GUID);
+											}
+											if (m_nonStreamableAssets.ContainsKey(characterItem3.Entity.GUID))
+											{
+												m_nonStreamableAssets.Remove(characterItem3.Entity.GUID);
+											}
+										}
+										abilyswp.Add(characterItem3.Entity.GUID, characterItem3.gameObject);
+										m_nonStreamableAssets.Add(characterItem3.Entity.GUID, characterItem3.gameObject);
+									}
+									typeof(LandfallContentDatabase).GetField("m_combatMoves", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(landfallContentDatabase, abilyswp);
+								}
+								if (props.Count > 0)
+								{
+									Dictionary<DatabaseID, GameObject> propswp = (Dictionary<DatabaseID, GameObject>)typeof(LandfallContentDatabase).GetField("m_characterProps", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(landfallContentDatabase);
+									foreach (CharacterItem characterItem4 in props)
+									{
+										if (reload)
+										{
+											if (propswp.ContainsKey(characterItem4.Entity.GUID))
+											{
+												propswp.Remove(characterItem4.Entity.GUID);
+											}
+											if (m_nonStreamableAssets.ContainsKey(characterItem4.Entity.GUID))
+											{
+												m_nonStreamableAssets.Remove(characterItem4.Entity.GUID);
+											}
+										}
+										propswp.Add(characterItem4.Entity.GUID, characterItem4.gameObject);
+										m_nonStreamableAssets.Add(characterItem4.Entity.GUID, characterItem4.gameObject);
+									}
+									typeof(LandfallContentDatabase).GetField("m_characterProps", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(landfallContentDatabase, propswp);
+								}
+								if (unitbases.Count > 0)
+								{
+									Dictionary<DatabaseID, GameObject> m_unitBases = (Dictionary<DatabaseID, GameObject>)typeof(LandfallContentDatabase).GetField("m_unitBases", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(landfallContentDatabase);
+									foreach (GameObject prefab in unitbases)
+									{
+										Unit component = prefab.GetComponentInChildren<Unit>();
+										if (!(component == null))
+										{
+											DatabaseID key = component.Entity.GUID;
+											if (reload)
+											{
+												if (m_unitBases.ContainsKey(key))
+												{
+													m_unitBases.Remove(key);
+												}
+												if (m_nonStreamableAssets.ContainsKey(key))
+												{
+													m_nonStreamableAssets.Remove(key);
+												}
+											}
+											m_unitBases.Add(key, prefab);
+											m_nonStreamableAssets.Add(key, prefab);
+										}
+									}
+									typeof(LandfallContentDatabase).GetField("m_unitBases", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(landfallContentDatabase, m_unitBases);
+								}
+								if (blueprints.Count > 0)
+								{
+									Dictionary<DatabaseID, UnitBlueprint> m_unitBlueprints = (Dictionary<DatabaseID, UnitBlueprint>)typeof(LandfallContentDatabase).GetField("m_unitBlueprints", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(landfallContentDatabase);
+									foreach (UnitBlueprint blueprint in blueprints)
+									{
+										if (reload)
+										{
+											if (m_unitBlueprints.ContainsKey(blueprint.Entity.GUID))
+											{
+												m_unitBlueprints.Remove(blueprint.Entity.GUID);
+											}
+											if (m_nonStreamableAssets.ContainsKey(blueprint.Entity.GUID))
+											{
+												m_nonStreamableAssets.Remove(blueprint.Entity.GUID);
+											}
+										}
+										m_unitBlueprints.Add(blueprint.Entity.GUID, blueprint);
+										m_nonStreamableAssets.Add(blueprint.Entity.GUID, blueprint);
+									}
+									typeof(LandfallContentDatabase).GetField("m_unitBlueprints", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(landfallContentDatabase, m_unitBlueprints);
+								}
+								if (factions.Count > 0)
+								{
+									Dictionary<DatabaseID, Faction> facwsp = (Dictionary<DatabaseID, Faction>)typeof(LandfallContentDatabase).GetField("m_factions", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(landfallContentDatabase);
+									foreach (Faction faction in factions)
+									{
+										if (reload)
+										{
+											if (facwsp.ContainsKey(faction.Entity.GUID))
+											{
+												facwsp.Remove(faction.Entity.GUID);
+											}
+											if (m_nonStreamableAssets.ContainsKey(faction.Entity.GUID))
+											{
+												m_nonStreamableAssets.Remove(faction.Entity.GUID);
+											}
+										}
+										facwsp.Add(faction.Entity.GUID, faction);
+										m_nonStreamableAssets.Add(faction.Entity.GUID, faction);
+									}
+									typeof(LandfallContentDatabase).GetField("m_factions", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(landfallContentDatabase, facwsp);
+								}
+							}
+						}
+					}
+				}
+				ChangeAI();
+				return;
+			}
+			Debug.LogError("未找到资源！");
+		}
+
+		
+		public void Update()
+		{
+		}
+    }
+}
