@@ -82,87 +82,87 @@ namespace IceCarModaaa
 								Dictionary<DatabaseID, UnityEngine.Object> m_nonStreamableAssets = (Dictionary<DatabaseID, UnityEngine.Object>)typeof(AssetLoader).GetField("m_nonStreamableAssets", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(DM.ContentDatabase.Instance().AssetLoader);
 								if (weapons.Count > 0)
 								{
-									Dictionary<DatabaseID, GameObject> weaswp = (Dictionary<DatabaseID, GameObject>)typeof(LandfallContentDatabase).GetField("m_weapons", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(landfallContentDatabase);
-									foreach (CharacterItem characterItem in weapons)
+									Dictionary<DatabaseID, GameObject> m_weapons = (Dictionary<DatabaseID, GameObject>)typeof(LandfallContentDatabase).GetField("m_weapons", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(landfallContentDatabase);
+									foreach (CharacterItem weapon in weapons)
 									{
 										if (reload)
 										{
-											if (weaswp.ContainsKey(characterItem.Entity.GUID))
+											if (m_weapons.ContainsKey(weapon.Entity.GUID))
 											{
-												weaswp.Remove(characterItem.Entity.GUID);
+												m_weapons.Remove(weapon.Entity.GUID);
 											}
-											if (m_nonStreamableAssets.ContainsKey(characterItem.Entity.GUID))
+											if (m_nonStreamableAssets.ContainsKey(weapon.Entity.GUID))
 											{
-												m_nonStreamableAssets.Remove(characterItem.Entity.GUID);
+												m_nonStreamableAssets.Remove(weapon.Entity.GUID);
 											}
 										}
-										weaswp.Add(characterItem.Entity.GUID, characterItem.gameObject);
-										m_nonStreamableAssets.Add(characterItem.Entity.GUID, characterItem.gameObject);
+										m_weapons.Add(weapon.Entity.GUID, weapon.gameObject);
+										m_nonStreamableAssets.Add(weapon.Entity.GUID, weapon.gameObject);
 									}
-									typeof(LandfallContentDatabase).GetField("m_weapons", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(landfallContentDatabase, weaswp);
+									typeof(LandfallContentDatabase).GetField("m_weapons", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(landfallContentDatabase, m_weapons);
 								}
 								if (projectiles.Count > 0)
 								{
-									Dictionary<DatabaseID, GameObject> projswp = (Dictionary<DatabaseID, GameObject>)typeof(LandfallContentDatabase).GetField("m_projectiles", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(landfallContentDatabase);
-									foreach (ProjectileEntity characterItem2 in projectiles)
+									Dictionary<DatabaseID, GameObject> m_projectiles = (Dictionary<DatabaseID, GameObject>)typeof(LandfallContentDatabase).GetField("m_projectiles", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(landfallContentDatabase);
+									foreach (ProjectileEntity projectile in projectiles)
 									{
 										if (reload)
 										{
-											if (projswp.ContainsKey(characterItem2.Entity.GUID))
+											if (m_projectiles.ContainsKey(projectile.Entity.GUID))
 											{
-												projswp.Remove(characterItem2.Entity.GUID);
+												m_projectiles.Remove(projectile.Entity.GUID);
 											}
-											if (m_nonStreamableAssets.ContainsKey(characterItem2.Entity.GUID))
+											if (m_nonStreamableAssets.ContainsKey(projectile.Entity.GUID))
 											{
-												m_nonStreamableAssets.Remove(characterItem2.Entity.GUID);
+												m_nonStreamableAssets.Remove(projectile.Entity.GUID);
 											}
 										}
-										projswp.Add(characterItem2.Entity.GUID, characterItem2.gameObject);
-										m_nonStreamableAssets.Add(characterItem2.Entity.GUID, characterItem2.gameObject);
+										m_projectiles.Add(projectile.Entity.GUID, projectile.gameObject);
+										m_nonStreamableAssets.Add(projectile.Entity.GUID, projectile.gameObject);
 									}
-									typeof(LandfallContentDatabase).GetField("m_projectiles", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(landfallContentDatabase, projswp);
+									typeof(LandfallContentDatabase).GetField("m_projectiles", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(landfallContentDatabase, m_projectiles);
 								}
 								if (specials.Count > 0)
 								{
-									Dictionary<DatabaseID, GameObject> abilyswp = (Dictionary<DatabaseID, GameObject>)typeof(LandfallContentDatabase).GetField("m_combatMoves", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(landfallContentDatabase);
-									foreach (CharacterItem characterItem3 in specials)
+									Dictionary<DatabaseID, GameObject> m_combatMoves = (Dictionary<DatabaseID, GameObject>)typeof(LandfallContentDatabase).GetField("m_combatMoves", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(landfallContentDatabase);
+									foreach (CharacterItem special in specials)
 									{
 										if (reload)
 										{
-											if (abilyswp.ContainsKey(characterItem3.Entity.GUID))
+											if (m_combatMoves.ContainsKey(special.Entity.GUID))
 											{
-												abilyswp.Remove(characterItem3.Entity.GUID);
+												m_combatMoves.Remove(special.Entity.GUID);
 											}
-											if (m_nonStreamableAssets.ContainsKey(characterItem3.Entity.GUID))
+											if (m_nonStreamableAssets.ContainsKey(special.Entity.GUID))
 											{
-												m_nonStreamableAssets.Remove(characterItem3.Entity.GUID);
+												m_nonStreamableAssets.Remove(special.Entity.GUID);
 											}
 										}
-										abilyswp.Add(characterItem3.Entity.GUID, characterItem3.gameObject);
-										m_nonStreamableAssets.Add(characterItem3.Entity.GUID, characterItem3.gameObject);
+										m_combatMoves.Add(special.Entity.GUID, special.gameObject);
+										m_nonStreamableAssets.Add(special.Entity.GUID, special.gameObject);
 									}
-									typeof(LandfallContentDatabase).GetField("m_combatMoves", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(landfallContentDatabase, abilyswp);
+									typeof(LandfallContentDatabase).GetField("m_combatMoves", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(landfallContentDatabase, m_combatMoves);
 								}
 								if (props.Count > 0)
 								{
-									Dictionary<DatabaseID, GameObject> propswp = (Dictionary<DatabaseID, GameObject>)typeof(LandfallContentDatabase).GetField("m_characterProps", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(landfallContentDatabase);
-									foreach (CharacterItem characterItem4 in props)
+									Dictionary<DatabaseID, GameObject> m_characterProps = (Dictionary<DatabaseID, GameObject>)typeof(LandfallContentDatabase).GetField("m_characterProps", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(landfallContentDatabase);
+									foreach (CharacterItem prop in props)
 									{
 										if (reload)
 										{
-											if (propswp.ContainsKey(characterItem4.Entity.GUID))
+											if (m_characterProps.ContainsKey(prop.Entity.GUID))
 											{
-												propswp.Remove(characterItem4.Entity.GUID);
+												m_characterProps.Remove(prop.Entity.GUID);
 											}
-											if (m_nonStreamableAssets.ContainsKey(characterItem4.Entity.GUID))
+											if (m_nonStreamableAssets.ContainsKey(prop.Entity.GUID))
 											{
-												m_nonStreamableAssets.Remove(characterItem4.Entity.GUID);
+												m_nonStreamableAssets.Remove(prop.Entity.GUID);
 											}
 										}
-										propswp.Add(characterItem4.Entity.GUID, characterItem4.gameObject);
-										m_nonStreamableAssets.Add(characterItem4.Entity.GUID, characterItem4.gameObject);
+										m_characterProps.Add(prop.Entity.GUID, prop.gameObject);
+										m_nonStreamableAssets.Add(prop.Entity.GUID, prop.gameObject);
 									}
-									typeof(LandfallContentDatabase).GetField("m_characterProps", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(landfallContentDatabase, propswp);
+									typeof(LandfallContentDatabase).GetField("m_characterProps", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(landfallContentDatabase, m_characterProps);
 								}
 								if (unitbases.Count > 0)
 								{
@@ -213,24 +213,24 @@ namespace IceCarModaaa
 								}
 								if (factions.Count > 0)
 								{
-									Dictionary<DatabaseID, Faction> facwsp = (Dictionary<DatabaseID, Faction>)typeof(LandfallContentDatabase).GetField("m_factions", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(landfallContentDatabase);
+									Dictionary<DatabaseID, Faction> m_factions = (Dictionary<DatabaseID, Faction>)typeof(LandfallContentDatabase).GetField("m_factions", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(landfallContentDatabase);
 									foreach (Faction faction in factions)
 									{
 										if (reload)
 										{
-											if (facwsp.ContainsKey(faction.Entity.GUID))
+											if (m_factions.ContainsKey(faction.Entity.GUID))
 											{
-												facwsp.Remove(faction.Entity.GUID);
+												m_factions.Remove(faction.Entity.GUID);
 											}
 											if (m_nonStreamableAssets.ContainsKey(faction.Entity.GUID))
 											{
 												m_nonStreamableAssets.Remove(faction.Entity.GUID);
 											}
 										}
-										facwsp.Add(faction.Entity.GUID, faction);
+										m_factions.Add(faction.Entity.GUID, faction);
 										m_nonStreamableAssets.Add(faction.Entity.GUID, faction);
 									}
-									typeof(LandfallContentDatabase).GetField("m_factions", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(landfallContentDatabase, facwsp);
+									typeof(LandfallContentDatabase).GetField("m_factions", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(landfallContentDatabase, m_factions);
 								}
 							}
 						}
