@@ -71,19 +71,19 @@ namespace IceCarModaaa
 							}
 							else
 							{
-								List<GameObject> gameObjects = assetBundle.LoadAllAssets<GameObject>().ToList<GameObject>();
-								List<GameObject> unitbases = gameObjects.Where(x => x.GetComponentInChildren<Unit>() != null).ToList<GameObject>();
-								List<WeaponItem> weapons = gameObjects.Where((GameObject x) => x.GetComponent<WeaponItem>() != null).Select((GameObject x) => x.GetComponent<WeaponItem>()).ToList<WeaponItem>();
-								List<ProjectileEntity> projectiles = gameObjects.Where((GameObject x) => x.GetComponent<ProjectileEntity>() != null).Select((GameObject x) => x.GetComponent<ProjectileEntity>()).ToList<ProjectileEntity>();
-								List<SpecialAbility> specials = gameObjects.Where((GameObject x) => x.GetComponent<SpecialAbility>() != null).Select((GameObject x) => x.GetComponent<SpecialAbility>()).ToList<SpecialAbility>();
-								List<PropItem> props = gameObjects.Where((GameObject x) => x.GetComponent<PropItem>() != null).Select((GameObject x) => x.GetComponent<PropItem>()).ToList<PropItem>();
-								List<UnitBlueprint> blueprints = assetBundle.LoadAllAssets<UnitBlueprint>().ToList<UnitBlueprint>();
-								List<Faction> factions = assetBundle.LoadAllAssets<Faction>().ToList<Faction>();
+								List<GameObject> gameObjects = assetBundle.LoadAllAssets<GameObject>().ToList();
+								List<GameObject> unitbases = gameObjects.Where(x => x.GetComponentInChildren<Unit>() != null).ToList();
+								List<WeaponItem> weapons = gameObjects.Where(x => x.GetComponent<WeaponItem>() != null).Select(x => x.GetComponent<WeaponItem>()).ToList();
+								List<ProjectileEntity> projectiles = gameObjects.Where(x => x.GetComponent<ProjectileEntity>() != null).Select(x => x.GetComponent<ProjectileEntity>()).ToList();
+								List<SpecialAbility> specials = gameObjects.Where(x => x.GetComponent<SpecialAbility>() != null).Select(x => x.GetComponent<SpecialAbility>()).ToList();
+								List<PropItem> props = gameObjects.Where(x => x.GetComponent<PropItem>() != null).Select(x => x.GetComponent<PropItem>()).ToList();
+								List<UnitBlueprint> blueprints = assetBundle.LoadAllAssets<UnitBlueprint>().ToList();
+								List<Faction> factions = assetBundle.LoadAllAssets<Faction>().ToList();
 								Dictionary<DatabaseID, UnityEngine.Object> m_nonStreamableAssets = (Dictionary<DatabaseID, UnityEngine.Object>)typeof(AssetLoader).GetField("m_nonStreamableAssets", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(DM.ContentDatabase.Instance().AssetLoader);
 								if (weapons.Count > 0)
 								{
 									Dictionary<DatabaseID, GameObject> m_weapons = (Dictionary<DatabaseID, GameObject>)typeof(LandfallContentDatabase).GetField("m_weapons", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(landfallContentDatabase);
-									foreach (CharacterItem weapon in weapons)
+									foreach (WeaponItem weapon in weapons)
 									{
 										if (reload)
 										{
@@ -125,7 +125,7 @@ namespace IceCarModaaa
 								if (specials.Count > 0)
 								{
 									Dictionary<DatabaseID, GameObject> m_combatMoves = (Dictionary<DatabaseID, GameObject>)typeof(LandfallContentDatabase).GetField("m_combatMoves", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(landfallContentDatabase);
-									foreach (CharacterItem special in specials)
+									foreach (SpecialAbility special in specials)
 									{
 										if (reload)
 										{
@@ -146,7 +146,7 @@ namespace IceCarModaaa
 								if (props.Count > 0)
 								{
 									Dictionary<DatabaseID, GameObject> m_characterProps = (Dictionary<DatabaseID, GameObject>)typeof(LandfallContentDatabase).GetField("m_characterProps", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(landfallContentDatabase);
-									foreach (CharacterItem prop in props)
+									foreach (PropItem prop in props)
 									{
 										if (reload)
 										{
@@ -170,7 +170,7 @@ namespace IceCarModaaa
 									foreach (GameObject prefab in unitbases)
 									{
 										Unit component = prefab.GetComponentInChildren<Unit>();
-										if (!(component == null))
+										if (component != null)
 										{
 											DatabaseID key = component.Entity.GUID;
 											if (reload)
